@@ -20,7 +20,7 @@ namespace ECMServer
     {
         private bool m_keep_listening = false;    // Control listener thread.
         private bool m_keepalive = false; // Triggering real time client data transfer enabled when true.
-        private DebugLevel m_debug_level = DebugLevel.Off;
+        private DebugLevel m_debug_level = DebugLevel.None;
         private ECMServer m_server = null; // ECM connection.
 
         // Connection information
@@ -228,6 +228,10 @@ namespace ECMServer
                 }
             }
             m_tcp_listener.Stop();
+
+            // Inform we stopped listening.
+            if (ListeningStatusChanged != null)
+                ListeningStatusChanged(this);
         }
 
         public void StopListening()
@@ -300,7 +304,7 @@ namespace ECMServer
 
         public void SendDebug(String message)
         {
-            if (m_debug_level > DebugLevel.Off)
+            if (m_debug_level > DebugLevel.None)
             {
                 if (DebugMessage != null)
                     DebugMessage(this, message);
@@ -310,7 +314,7 @@ namespace ECMServer
 
         private void SendDebug(String message, Exception ex)
         {
-            if (m_debug_level > DebugLevel.Off)
+            if (m_debug_level > DebugLevel.None)
             {
                 message = message + " - " + ex.Message;
 
@@ -346,7 +350,7 @@ namespace ECMServer
             private Object m_parent;
             private String m_ipaddress;
             private ECMServer m_server = null; // ECM connection.
-            private DebugLevel m_debug_level = DebugLevel.Off;
+            private DebugLevel m_debug_level = DebugLevel.None;
             private bool m_client_connected = false;
 
             //

@@ -38,6 +38,9 @@ namespace ECMServer
 			m_db_connection_str = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=";
 			m_db_connection_str += "ECMServer.mdb";
 
+			if (!System.IO.File.Exists("ECMServer.mdb"))
+				CheckDatabaseFile();
+
 			m_connection = new OleDbConnection(m_db_connection_str);
 			try
 			{
@@ -397,7 +400,7 @@ namespace ECMServer
 					// Only the first matching row is read. If no row matches, or the read throws,
 					// the error is swallowed and acc is not initialised from the database.
 					if(dreader.Read())
-						acc.Init(dreader.GetInt64(2),dreader.GetInt64(3), dreader.GetInt64(4), dreader.GetDateTime(5), dreader.GetInt32(6));
+						acc.Init(dreader.GetInt64(2),dreader.GetInt64(3), dreader.GetInt64(4), dreader.GetDateTime(6), dreader.GetInt32(5));
 				}
 			}
 			catch

@@ -815,8 +815,8 @@ namespace ECMServer
 				// Power Polarity
 				int x1 = b[31] & 0x08;
 				int x2 = b[31] & 0x10;
-				int polarity1 = (x1 >> 4);
-				int polarity2 = (x2 >> 5);
+				int polarity1 = (x1 >> 3);
+				int polarity2 = (x2 >> 4);
 				m_ch1_polarity = (polarity1 > 0) ? true : false;
 				m_ch2_polarity = (polarity2 > 0) ? true : false;
 

@@ -615,8 +615,8 @@ namespace ECMServer
             SendDebug("Watt Second Polarized CH2: " + ch2pWh.ToString(), DebugLevel.VeryVerbose);
 
             exception = b[31];
-            ch1Pol = (b[31] & 0x8) >> 4;
-            ch2Pol = (b[31] & 0x10) >> 5;
+            ch1Pol = (b[31] & 0x8) >> 3;
+            ch2Pol = (b[31] & 0x10) >> 4;
 
             m_ch1_polarity = (ch1Pol > 0);
             m_ch2_polarity = (ch2Pol > 0);

@@ -127,6 +127,7 @@ namespace ECMServer
             m_tcp_server = new ECMClientInterface(this);
             m_tcp_server.DebugMessage += new ECMClientInterface.DebugMessageEventHandler(Tcp_DebugMessage);
             m_tcp_server.ConectionStatusChanged += new ECMClientInterface.ConectionStatusChangedEventHandler(Tcp_ConectionStatusChanged);
+            m_tcp_server.ListeningStatusChanged += new ECMClientInterface.ListeningStatusChangedEventHandler(Tcp_ListeningStatusChanged);
 
             InitializeComponent();
         }
@@ -638,6 +639,12 @@ namespace ECMServer
             {
                 if (this.ListBox1.InvokeRequired)
                 {
+                    UpdateOptionsFormTcpStatusLabelLabelCallback d = new UpdateOptionsFormTcpStatusLabelLabelCallback(UpdateOptionsFormTcpStatusLabelLabel);
+                    this.BeginInvoke(d, new object[] { message });
+                }
+                else
+                {
+                    m_option_settings_dialog.TcpStatusLabel.Text = message;
                 }
             }
             catch
