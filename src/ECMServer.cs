@@ -664,8 +664,6 @@ namespace ECMServer
                 {
                     UpdateListBoxCallback d = new UpdateListBoxCallback(UpdateListBox);
                     this.BeginInvoke(d, new object[] { message });
-                    visibleItems = ListBox1.Height / ListBox1.ItemHeight;
-                    ListBox1.TopIndex = ListBox1.Items.Count - visibleItems;
                 }
                 else
                 {   

@@ -11,7 +11,9 @@ of ECMSerialInterface and ECMNetworkInterface, every step with 0xFC.
 import argparse
 import os
 import select
+import signal
 import socket
+import sys
 import time
 import tty
 
@@ -161,6 +163,15 @@ def main():
         print("network", args.target[0], args.target[1], flush=True)
 
     monitor = Monitor(args)
+    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
+    try:
+        run(monitor, master, read, write)
+    finally:
+        if args.mode == "serial":
+            os.remove(args.target[0])
+
+
+def run(monitor, master, read, write):
     due = time.monotonic() + 1
     while True:
         if select.select([master], [], [], max(0, due - time.monotonic()))[0]:
