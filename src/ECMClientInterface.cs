@@ -238,12 +238,9 @@ namespace ECMServer
         {
             SendDebug("Listen thread shutting down.");
 
-            // Signal the background listener thread to shutdown.
+            // Signal the background listener thread to shutdown. It informs we stopped
+            // listening once it has.
             signal_listener.Set();
-
-            // Inform we stopped listening.
-            if (ListeningStatusChanged != null)
-                ListeningStatusChanged(this);
 
             // We are shutting done, disconnect all.
             Disconnect();

@@ -193,6 +193,8 @@ namespace ECMServer
 
 			SendDebug(String.Format("Listening on : [{0}] {1}:{2}", from_str, IPAddress.Any, m_tcp_port), DebugLevel.Verbose);
 			m_is_on_line = true;
+			// A Set that the last Disconnect repeated after the listener had stopped is dropped.
+			signal_listener.Reset();
 
 			ConnectionStatusChanged(this);
 
@@ -307,6 +309,8 @@ namespace ECMServer
 		/// </summary>
 		private void CleanupConnections()
 		{
+			// Likewise the last Disconnect's Set, which comes after this thread has ended.
+			signal_cleanup.Reset();
 			do
 			{
 				int i = 0;

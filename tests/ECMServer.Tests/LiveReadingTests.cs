@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
@@ -125,10 +124,7 @@ namespace ECMServer.Tests
         {
             using (Window w = new Window())
             {
-                TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                int port = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
+                int port = Window.FreePort();
                 w.Server.ConnectionMethod = 1;
                 w.Server.RestartECMServer(port.ToString());
                 MonitorPlayer.Until(() => w.Server.m_ecm_net.IsConnected);

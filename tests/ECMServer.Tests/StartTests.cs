@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -36,6 +38,15 @@ namespace ECMServer.Tests
             {
                 Application.DoEvents();
             } while (DateTime.Now < end);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         public static T Find<T>(Form form, string name) where T : Control
