@@ -19,8 +19,9 @@ namespace ECMServer.Tests
         public ECMServer Server;
         public string Folder = Path.Combine(Path.GetTempPath(), "ecmtest" + Guid.NewGuid().ToString("N"));
 
-        public Window(Action<Properties.Settings> settings = null)
+        public Window(Action<Properties.Settings> settings = null, string folder = null)
         {
+            Folder = folder ?? Folder;
             Directory.CreateDirectory(Folder);
             Environment.CurrentDirectory = Folder;
             Properties.Settings.Default.Reset();
