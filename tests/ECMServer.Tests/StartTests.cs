@@ -75,7 +75,8 @@ namespace ECMServer.Tests
 
         public void Dispose()
         {
-            Server.Close();
+            if (!Server.IsDisposed)
+                Server.Close();
             Server.Dispose();
             Pump();
             Properties.Settings.Default.Reset();
