@@ -29,9 +29,9 @@ namespace ECMServer
 		#region Constructor
 
 		/// <summary>
-		/// Opens ECMServer.mdb through Jet and creates any of the three tables that are missing. If
-		/// the open fails, the method returns before the table checks run, and later calls to Add
-		/// only log an error because the connection is not open.
+		/// Creates ECMServer.mdb when it is missing, opens it through Jet and creates any of the
+		/// three tables that are missing. If the open fails, the method returns before the table
+		/// checks run, and later calls to Add only log an error because the connection is not open.
 		/// </summary>
 		public ECMDatabase()
 		{
