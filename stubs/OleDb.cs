@@ -21,7 +21,7 @@ namespace System.Data.OleDb
         public static readonly Guid Tables = new Guid("c8b52229-5cf3-11ce-ade5-00aa0044773d");
     }
 
-    public class OleDbConnection : IDisposable
+    public class OleDbConnection
     {
         private string m_file;
         internal SqliteConnection Sqlite;
@@ -59,11 +59,6 @@ namespace System.Data.OleDb
         public void Close()
         {
             Sqlite.Close();
-        }
-
-        public void Dispose()
-        {
-            Sqlite.Dispose();
         }
 
         /// <summary>
