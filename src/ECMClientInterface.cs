@@ -238,9 +238,10 @@ namespace ECMServer
         {
             SendDebug("Listen thread shutting down.");
 
-            // Signal the background listener thread to shutdown. It informs we stopped
-            // listening once it has.
+            // Signal the background listener thread to shutdown and wait until it has, so its
+            // port is free. It informs we stopped listening.
             signal_listener.Set();
+            m_listener_thread.Join();
 
             // We are shutting done, disconnect all.
             Disconnect();

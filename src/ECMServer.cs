@@ -854,9 +854,9 @@ namespace ECMServer
             }
             // The existing listener is closed before the port changes, so StartListening binds the
             // new port.
-            if (m_tcp_server.IsConnected)
+            if (m_tcp_server.IsListening)
             {
-                m_tcp_server.Disconnect();
+                m_tcp_server.StopListening();
             }
             m_tcp_server.TcpPort = p;
             m_tcp_server.StartListening();

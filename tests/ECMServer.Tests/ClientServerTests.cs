@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 
 namespace ECMServer.Tests
@@ -56,6 +57,25 @@ namespace ECMServer.Tests
                     Assert.Equal(0xFC, packet[43]);
                 }
                 w.Server.m_ecm_net.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void RestartOnTheSamePortWhileListeningKeepsOneListener()
+        {
+            int port = Window.FreePort();
+            using (Window w = new Window(s => { s.TCPPort = port; s.StartClientServerOnLoad = true; }))
+            {
+                MonitorPlayer.Until(() => w.Server.TCPListeningStatusToolStripStatusLabel.Text == "TCP Listening");
+                w.Menu("Settings", "Communications...").PerformClick();
+                Window.Find<Button>(w.Dialog<ECMCommunicationForm>(), "b_restartClientTCP").PerformClick();
+                Window.Pump(1000);
+                using (TcpClient client = new TcpClient("127.0.0.1", port))
+                {
+                    client.GetStream().ReadTimeout = 5000;
+                    Assert.Equal("OK", Ask(client.GetStream(), "getack"));
+                }
+                MonitorPlayer.Until(() => w.Server.TCPListeningStatusToolStripStatusLabel.Text == "TCP Listening");
             }
         }
     }
