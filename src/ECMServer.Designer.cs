@@ -87,6 +87,9 @@ namespace ECMServer
                 if (disposing && components != null)
                 {
                     components.Dispose();
+                    // Mono's NotifyIcon does not join the container; left to its finalizer it
+                    // hangs or fails at exit beside a system tray.
+                    NotifyIcon1.Dispose();
                 }
             }
             finally

@@ -88,6 +88,7 @@ namespace ECMServer
         private bool m_cfg_enable_accumulator_feature = false;
 
         private bool m_is_closing = false;
+        private bool m_loaded = false; // Load has run once.
         private bool m_is_connected = false;
         private static int WM_QUERYENDSESSION = 0x0011;
 
@@ -1146,6 +1147,10 @@ namespace ECMServer
 
         private void ECMServer_Load(object sender, EventArgs e)
         {
+            // Mono raises Load again each time the window is made anew. Its work runs once.
+            if (m_loaded)
+                return;
+            m_loaded = true;
 
             // If already running close and exit
             if (Check_If_Application_Is_Running())
@@ -1163,7 +1168,9 @@ namespace ECMServer
 
             if (this.MinimizeOnLoad)
             {
-                MinimizeToTray();
+                // Minimized once shown, the form goes to the tray through ECMServer_Resize and keeps
+                // its window, so readings still reach the grid.
+                BeginInvoke(new MethodInvoker(delegate { WindowState = FormWindowState.Minimized; }));
             }
 
             UpdateFormButtons();
@@ -1782,6 +1789,7 @@ namespace ECMServer
 
                 NotifyIcon1.Visible = false;
                 this.ShowInTaskbar = true;
+                SetupGridColumns();
                 return;
             }
             Show();
@@ -1789,6 +1797,8 @@ namespace ECMServer
             this.Focus();
             NotifyIcon1.Visible = false;
             this.ShowInTaskbar = true;
+            // The grid makes its columns afresh from the binding when the window is made anew.
+            SetupGridColumns();
         }
 
         private void MinimizeToTray()

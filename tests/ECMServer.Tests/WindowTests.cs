@@ -111,14 +111,19 @@ namespace ECMServer.Tests
         public void MinimizeGoesToTheTrayRestoreComesBackAndExitClosesTheLink()
         {
             using (SerialLine line = new SerialLine())
-            using (Window w = new Window(s => s.COMPort = SerialLine.PortName))
+            using (Window w = new Window(s => { s.COMPort = SerialLine.PortName; s.TCPPort = Window.FreePort(); s.StartClientServerOnLoad = true; s.DisplayColumns = 0xFFFFFFEF; }))
             {
+                MonitorPlayer.Until(() => w.Server.m_tcp_server.IsListening);
                 w.Server.WindowState = FormWindowState.Minimized;
                 MonitorPlayer.Until(() => !w.Server.Visible, 3000);
                 Assert.True(w.Server.NotifyIcon1.Visible);
                 w.Server.RestoreNotifyIconToolStripMenuItem.PerformClick();
+                Window.Pump(1000);
                 Assert.True(w.Server.Visible);
                 Assert.False(w.Server.NotifyIcon1.Visible);
+                Assert.True(w.Server.m_tcp_server.IsListening);
+                Assert.Equal("CH1 Watts", w.Server.DataGridView1.Columns[3].HeaderText);
+                Assert.False(w.Server.DataGridView1.Columns[4].Visible);
 
                 w.Server.Connect();
                 MonitorPlayer.Until(() => w.Server.m_ecm_ser.IsConnected);
@@ -126,6 +131,19 @@ namespace ECMServer.Tests
                 Window.Pump();
                 Assert.False(w.Server.m_ecm_ser.IsConnected);
                 Assert.True(w.Server.IsDisposed);
+            }
+        }
+
+        [Fact]
+        public void StartMinimizedKeepsTakingReadingsInTheTray()
+        {
+            using (SerialLine line = new SerialLine())
+            using (Window w = new Window(s => { s.COMPort = SerialLine.PortName; s.ConnectSerialOnLoad = true; s.MinimizeOnLoad = true; }))
+            {
+                MonitorPlayer.Until(() => !w.Server.Visible && w.Server.m_ecm_ser.IsConnected, 3000);
+                Assert.True(w.Server.NotifyIcon1.Visible);
+                Feed(line, w, 1, 2);
+                Assert.Single(w.Server.DataGridView1.Rows);
             }
         }
     }
