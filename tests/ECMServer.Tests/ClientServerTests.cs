@@ -69,8 +69,10 @@ namespace ECMServer.Tests
                 MonitorPlayer.Until(() => w.Server.TCPListeningStatusToolStripStatusLabel.Text == "TCP Listening");
                 w.Menu("Settings", "Communications...").PerformClick();
                 Window.Find<Button>(w.Dialog<ECMCommunicationForm>(), "b_restartClientTCP").PerformClick();
-                Window.Pump(1000);
-                using (TcpClient client = new TcpClient("127.0.0.1", port))
+                // The new listener binds the port on its own thread: the wait ends on a connect.
+                TcpClient client = null;
+                MonitorPlayer.Until(() => { try { client = new TcpClient("127.0.0.1", port); } catch (SocketException) { } return client != null; });
+                using (client)
                 {
                     client.GetStream().ReadTimeout = 5000;
                     Assert.Equal("OK", Ask(client.GetStream(), "getack"));

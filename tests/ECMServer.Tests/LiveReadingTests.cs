@@ -58,12 +58,12 @@ namespace ECMServer.Tests
             {
                 ECMSerialInterface ser = Connect(new List<string>());
                 line.Monitor.Write(MonitorPlayer.Packet(1, 100, 100, 0x08));
-                MonitorPlayer.Until(() => ser.Channel1Polarity);
+                MonitorPlayer.Until(() => ser.CurrentECMData?.Channel1Polarity == 1);
                 Assert.False(ser.Channel2Polarity);
                 line.Monitor.Write(MonitorPlayer.Packet(2, 200, 200, 0x10));
-                MonitorPlayer.Until(() => ser.Channel2Polarity);
+                MonitorPlayer.Until(() => ser.CurrentECMData.Channel2Polarity == 1);
+                Assert.True(ser.Channel2Polarity);
                 Assert.False(ser.Channel1Polarity);
-                Assert.Equal(1, ser.CurrentECMData.Channel2Polarity);
                 ser.Disconnect();
             }
         }
@@ -110,7 +110,7 @@ namespace ECMServer.Tests
                 long[] ws1 = { 0, 600, 1250, 1970, 2700 };
                 for (int i = 0; i < ws1.Length; i++)
                     line.Monitor.Write(MonitorPlayer.Packet(i + 1, ws1[i], 0));
-                MonitorPlayer.Until(() => w.Server.CurrentECMData.Seconds == 5);
+                MonitorPlayer.Until(() => w.Server.CurrentECMData.Seconds == 5 && w.Server.DataGridView1.Rows.Count >= 2);
                 Window.Pump();
                 Assert.Equal(new[] { 600, 720 }, w.Server.DataGridView1.Rows.Cast<DataGridViewRow>().Select(r => (int)r.Cells[3].Value));
             }

@@ -9,10 +9,17 @@ namespace ECMServer.Tests
     {
         private static void Feed(SerialLine line, Window w, int from, int count)
         {
+            // This handler runs after the window's own, so once it has seen the last reading, the
+            // window has decided on its row. While the display is on, the wait ends on the grid.
+            long seen = 0;
+            ECMSerialInterface.ECMDataUpdatedEventHandler handler = (s, e) => seen = w.Server.CurrentECMData.Seconds;
+            w.Server.m_ecm_ser.ECMDataUpdated += handler;
             for (int i = from; i < from + count; i++)
                 line.Monitor.Write(MonitorPlayer.Packet(i, 600 * i, 0));
-            MonitorPlayer.Until(() => w.Server.CurrentECMData.Seconds == from + count - 1);
-            Window.Pump();
+            DataGridViewRowCollection rows = w.Server.DataGridView1.Rows;
+            MonitorPlayer.Until(() => seen == from + count - 1
+                && (!w.Server.ShowRealtime || rows.Count > 0 && (long)rows[rows.Count - 1].Cells[19].Value == seen));
+            w.Server.m_ecm_ser.ECMDataUpdated -= handler;
         }
 
         [Fact]
@@ -30,10 +37,9 @@ namespace ECMServer.Tests
                 w.Server.DisableRealtimeToolStripButton.PerformClick();
                 Assert.False(grid.Visible);
                 Feed(line, w, 6, 1);
-                Assert.Equal(5L, grid.Rows[1].Cells[19].Value);
                 w.Server.EnableRealtimeToolStripButton.PerformClick();
                 Feed(line, w, 7, 1);
-                Assert.Equal(7L, grid.Rows[1].Cells[19].Value);
+                Assert.Equal(new long[] { 5, 7 }, grid.Rows.Cast<DataGridViewRow>().Select(r => (long)r.Cells[19].Value));
 
                 // The button sits in the debug log's panel.
                 w.Server.ShowDebug = true;
