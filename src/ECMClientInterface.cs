@@ -290,6 +290,7 @@ namespace ECMServer
                         {
                             // Remove this client socket from the list.
                             mm_client_sockets.RemoveAt(i);
+                            i--;
 
                             if (ConectionStatusChanged != null)
                                 ConectionStatusChanged(this);
@@ -356,9 +357,11 @@ namespace ECMServer
             //
             private bool m_use_raw_data = false;
             private byte[] m_att_byte = { 0xFC };
+            // Latin-1 maps each byte to the character of the same value, so 0xFC is not read as '?'.
+            private static Encoding m_encoding = Encoding.GetEncoding(28591);
 
-            // Use signal events to stop threads.
-            private static EventWaitHandle signal_reader = new AutoResetEvent(false);
+            // Use signal events to stop threads. Each client has its own, so a Set stops only its reader.
+            private EventWaitHandle signal_reader = new AutoResetEvent(false);
 
             // Connection status change event.
             public delegate void ConectionStatusChangedEventHandler(Object sender);
@@ -500,7 +503,7 @@ namespace ECMServer
                     {
                         if (m_use_raw_data)
                         {
-                            byte[] in_buffer = new byte[11];
+                            byte[] in_buffer = new byte[m_buffer.Length];
                             int j = 0;
                             try
                             {
@@ -526,7 +529,7 @@ namespace ECMServer
                                 SendDebug("ReadFromClient: " + ex.Message, DebugLevel.ErrorsOnly);
                             }
 
-                            string in_mm_use_specification_required = Encoding.ASCII.GetString(in_buffer, 0,
+                            string in_mm_use_specification_required = m_encoding.GetString(in_buffer, 0,
                                 j).Trim(new char[] { '\0' });
 
                             ProcessReceivedMessage(in_mm_use_specification_required);
@@ -536,7 +539,7 @@ namespace ECMServer
                             try
                             {
                                 nDataRead = m_stream.Read(m_buffer, 0, m_client.ReceiveBufferSize);
-                                string in_mm_use_specification_required = Encoding.ASCII.GetString(m_buffer, 0,
+                                string in_mm_use_specification_required = m_encoding.GetString(m_buffer, 0,
                                     nDataRead).Trim(new char[] { '\0' });
                                 SendDebug("Received Data: " + in_mm_use_specification_required, DebugLevel.Verbose);
 
@@ -596,11 +599,11 @@ namespace ECMServer
                 }
 
                 // Check for a binary data pkt meaning enable real-time.
-                if (message == Encoding.ASCII.GetString(m_att_byte))
+                if (message == m_encoding.GetString(m_att_byte))
                 {
                     SendDebug("Got an ACK byte, Switching to raw mode.", DebugLevel.Verbose);
                     m_use_raw_data = true;
-                    this.Send(Encoding.ASCII.GetString(m_att_byte));
+                    this.Send(m_encoding.GetString(m_att_byte));
                     return;
                 }
 
@@ -620,27 +623,27 @@ namespace ECMServer
 
                     case "\x00FC":
                         m_use_raw_data = true;
-                        this.Send(Encoding.ASCII.GetString(m_att_byte));
+                        this.Send(m_encoding.GetString(m_att_byte));
                         break;
                     case "set":
-                        this.Send(Encoding.ASCII.GetString(m_att_byte));
+                        this.Send(m_encoding.GetString(m_att_byte));
                         this.SendDebug("Raw: Set something", DebugLevel.Verbose);
                         break;
                     // Real time toggle
                     case "to":
-                        this.Send(Encoding.ASCII.GetString(m_att_byte));
+                        this.Send(m_encoding.GetString(m_att_byte));
                         this.SendDebug("Raw: Real time Toggle Command", DebugLevel.Verbose);
                         break;
                     // Plr 
                     case "plr":
-                        this.Send(Encoding.ASCII.GetString(m_att_byte));
+                        this.Send(m_encoding.GetString(m_att_byte));
                         this.SendDebug("Raw: Request for Polarized real time on", DebugLevel.Verbose);
                         break;
 
                     // Off To Raw off Real-time off
                     case "of":
                         this.SendDebug("Raw: Request for real-time off", DebugLevel.Verbose);
-                        this.Send(Encoding.ASCII.GetString(m_att_byte));
+                        this.Send(m_encoding.GetString(m_att_byte));
                         break;
 
                     // Ignored without a reply.
@@ -1108,7 +1111,7 @@ namespace ECMServer
                             if (m_use_raw_data != true)
                                 message = message + "\r\n";
 
-                            byte[] myWriteBuffer = Encoding.ASCII.GetBytes(message);
+                            byte[] myWriteBuffer = m_encoding.GetBytes(message);
                             try
                             {
                                 m_stream.Write(myWriteBuffer, 0, myWriteBuffer.Length);

@@ -207,7 +207,7 @@ namespace ECMServer
         private long watts_p;
 
         /// <summary>
-        /// Counter values at the start of the current bucket period; subtracted from each new raw
+        /// Counter values of the latest reading (or of Init); subtracted from the next raw
         /// reading.
         /// </summary>
         private long startm_seconds;
@@ -398,7 +398,7 @@ namespace ECMServer
 
         /// <summary>
         /// s, w and p are raw running counters from the device. The bucket gets the difference from
-        /// the start values, not a per-call increment.
+        /// the start values, which then move to this reading, so each call adds only the new energy.
         /// </summary>
         public void Update(long s, long w, long p)
         {
@@ -514,9 +514,7 @@ namespace ECMServer
                     }
                     break;
                 case a_time_frame.A_YEAR:
-                    // Index is years since the base year: 0 for the base year up to 9. Start
-                    // counters are never moved in this branch, so each call adds the full
-                    // difference since Init or construction.
+                    // Index is years since the base year: 0 for the base year up to 9.
                     this.power_n[curr_time.Year - this.year] += this.watts;
                     this.power_p[curr_time.Year - this.year] += this.watts_p;
                     break;
@@ -526,8 +524,11 @@ namespace ECMServer
             }
 
             // Set after the switch so the next call compares against this reading's time for
-            // rollover.
+            // rollover, and takes its difference from this reading's counters.
             this.last_update = curr_time;
+            this.startm_seconds = s;
+            this.start_watts = w;
+            this.start_watts_p = p;
         }
 
     };

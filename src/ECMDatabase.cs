@@ -675,8 +675,8 @@ namespace ECMServer
 			catch(Exception e)
 			{
 				System.Windows.Forms.MessageBox.Show("Failed to create adaptor. " + e.Message);
+				return new double[0];
 			}
-			// If Fill threw, the DataSet has no tables and this index throws.
 			DataTable t = records.Tables[0];
 
 			if(t.Rows.Count > quantity)

@@ -322,6 +322,7 @@ namespace ECMServer
 						{
 							m_client_sockets.RemoveAt(i);
 							SendDebug("Cleanup stale client connection " + i.ToString(), DebugLevel.Verbose);
+							i--;
 						}
 					}
 				}
@@ -433,9 +434,9 @@ namespace ECMServer
 			private int  m_seconds_threshold;
 
 			/// <summary>
-			/// This handle is static, so it is shared by every ecmClient instance.
+			/// Each ecmClient has its own handle, so a Set stops only its reader.
 			/// </summary>
-			private static EventWaitHandle signal_reader = new AutoResetEvent(false);
+			private EventWaitHandle signal_reader = new AutoResetEvent(false);
 
 			private long m_reset_ch1;
 			private long m_reset_ch2;
@@ -616,7 +617,7 @@ namespace ECMServer
 					// Check incoming
 					try
 					{
-						while(m_stream.DataAvailable)
+						while(m_stream.DataAvailable && !m_cmd_mode)
 						{
 							try
 							{
@@ -1063,7 +1064,7 @@ namespace ECMServer
 			}
 
 			/// <summary>
-			/// Sends 0xFC and then stops the packet reader. It reads up to 67 bytes, which is
+			/// Stops the packet reader and then sends 0xFC. It reads up to 67 bytes, which is
 			/// enough to skip a 65-byte packet already in flight, looking for the 0xFC reply. The 2
 			/// s read timeout stays in place for the rest of the command.
 			/// </summary>
@@ -1074,16 +1075,16 @@ namespace ECMServer
 
 				try
 				{
-					m_stream.WriteByte(0xFC);
-					Thread.Sleep(300);
-
 					lock(locker)
 					{
-						// This is set after the 300 ms pause, so the reader may already have taken
-						// the reply. A later lookup then gives up after 67 bytes or a timeout.
+						// This is set before the byte goes out, so the reader stops before the
+						// reply can arrive and leaves it to this command.
 						m_cmd_mode = true;
 						Monitor.Pulse(locker);
 					}
+
+					m_stream.WriteByte(0xFC);
+					Thread.Sleep(300);
 
 					m_stream.ReadTimeout = 2000;
 
@@ -1118,7 +1119,17 @@ namespace ECMServer
 
 			private byte get_byte()
 			{
-				return ((byte)(m_stream.ReadByte()));
+				// A reply that does not come in time reads as 0, so the command stops and packet
+				// reading resumes.
+				try
+				{
+					return ((byte)(m_stream.ReadByte()));
+				}
+				catch(System.IO.IOException e)
+				{
+					SendDebug("No reply (" + e.Message + ")", DebugLevel.ErrorsOnly);
+					return 0;
+				}
 			}
 
 			private int get_bytes(byte[] b, int s, int l)
@@ -1174,10 +1185,15 @@ namespace ECMServer
 								int i = 0;
 								try
 								{
-									// A single Read can return fewer than 32 bytes. The count is
-									// only logged, and the fields below are read from the buffer
-									// regardless.
-									i = get_bytes(sb, 0, sb.Length);
+									// The block can arrive split across TCP segments, so reading
+									// goes on until all 32 bytes are in.
+									while (i < sb.Length)
+									{
+										int n = get_bytes(sb, i, sb.Length - i);
+										if (n == 0)
+											throw new System.IO.IOException("The connection closed.");
+										i += n;
+									}
 								}
 								catch(Exception e)
 								{

@@ -1235,8 +1235,8 @@ namespace ECMServer
                 m_serial_port.ReadTimeout = 3000;
                 resp1 = new byte[32];
 
-                // Waits until at least 32 bytes are buffered before reading.
-                while (m_serial_port.BytesToRead < 32)
+                // Waits until at least 32 bytes are buffered, for about the read timeout at most.
+                for (i = 0; m_serial_port.BytesToRead < 32 && i < m_serial_port.ReadTimeout; i++)
                 {
                     
                     Thread.Sleep(1);
@@ -1245,6 +1245,8 @@ namespace ECMServer
                 try
                 {
                     respCnt = m_serial_port.Read(resp1, 0, resp1.Length);
+                    if (respCnt < resp1.Length)
+                        throw new TimeoutException("Received " + respCnt.ToString() + " of 32 bytes.");
                 }
                 catch (Exception ex)
                 {

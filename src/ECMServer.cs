@@ -904,7 +904,7 @@ namespace ECMServer
 
         private void UpdateRealtimeStatus()
         {    
-            if (m_ecm_ser.IsRealtimeEnabled == true)
+            if ((this.ConnectionMethod == 1 ? m_ecm_net.IsRealtimeEnabled : m_ecm_ser.IsRealtimeEnabled) == true)
             {
                 UpdateRealtimeToolStripStatusLabel("Realtime Enabled");
             }
@@ -1253,6 +1253,7 @@ namespace ECMServer
             {
                 // The first reading after start or load initializes each accumulator from that
                 // reading. Later readings update it.
+                bool new_minute = DateTime.Now.Minute != CH1Minutes.LastUpdate.Minute;
                 if (CH1Minutes.Initialized)
                     CH1Minutes.Update(data.Seconds, data.Channel1AccumulatedWattSecond, data.Channel1AccumulatedWattSecondPolarized);
                 else
@@ -1263,10 +1264,8 @@ namespace ECMServer
                 else
                     CH2Minutes.Init(data.Seconds, data.Channel2AccumulatedWattSecond, data.Channel2AccumulatedWattSecondPolarized, DateTime.Now, DateTime.Now.Year);
 
-                // Saving happens only when a reading arrives during wall-clock second 0. A minute
-                // with no reading in that second is not saved, and several readings in that second
-                // each save.
-                if (DateTime.Now.Second == 0) // new minute
+                // Saving happens at the first reading of each new minute.
+                if (new_minute)
                 {
                     m_db.SaveAccumalator(ref CH1Minutes);
                     m_db.SaveAccumalator(ref CH2Minutes);

@@ -81,8 +81,6 @@ class Monitor:
                 out += ACK
             elif c == 0xFC:
                 self.command, self.text = True, b""
-                if self.args.ack_delay:
-                    time.sleep(self.args.ack_delay)
                 out += ACK
             elif self.command:
                 self.text += bytes([c])
@@ -152,14 +150,11 @@ def main():
             except BlockingIOError:
                 pass
         read = lambda: os.read(master, 256)
-        args.ack_delay = 0
         print("serial", args.target[0], "->", os.ttyname(slave), flush=True)
     else:
         sock = socket.create_connection((args.target[0], int(args.target[1])))
         master = sock.fileno()
         read, write = (lambda: sock.recv(256)), sock.sendall
-        # The network client reads the handshake reply only after a 300 ms pause.
-        args.ack_delay = 0.5
         print("network", args.target[0], args.target[1], flush=True)
 
     monitor = Monitor(args)

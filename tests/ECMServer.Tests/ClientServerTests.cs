@@ -44,10 +44,11 @@ namespace ECMServer.Tests
                     Assert.Equal("600", Ask(stream, "getp1"));
                     Assert.Equal("600\t240\t0.5\t0.25\t120.5\t5\t2\t1800000\t900000\t1800001\t900001\t3000", Ask(stream, "getall"));
                     Assert.Equal("Unknown Command: bogus", Ask(stream, "bogus"));
+                    Assert.Equal("Unknown Command: ?", Ask(stream, "?"));
 
                     // The byte 0xFC switches to raw mode, where spk sends the reading as a packet.
                     stream.WriteByte(0xFC);
-                    Assert.Equal('?', (char)stream.ReadByte());
+                    Assert.Equal(0xFC, stream.ReadByte());
                     stream.Write(Encoding.ASCII.GetBytes("spk"), 0, 3);
                     byte[] packet = new byte[44];
                     for (int n = 0; n < packet.Length; )

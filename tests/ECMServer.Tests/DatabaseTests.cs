@@ -121,6 +121,20 @@ namespace ECMServer.Tests
         }
 
         [Fact]
+        public void EachUpdateAddsOnlyTheEnergySinceTheLastOne()
+        {
+            foreach (a_time_frame frame in new[] { a_time_frame.A_HOUR, a_time_frame.A_YEAR })
+            {
+                Accumalator a = new Accumalator(frame, "ch1");
+                a.Init(10, 100, 100, DateTime.Now, DateTime.Now.Year);
+                a.Update(20, 150, 130);
+                a.Update(30, 250, 190);
+                Assert.Equal(150, a.GetNonPolarized().Sum());
+                Assert.Equal(90, a.GetPolarized().Sum());
+            }
+        }
+
+        [Fact]
         public void ANewHourClearsTheMinutesAndMovesTheStart()
         {
             Accumalator a = new Accumalator(a_time_frame.A_MINUTE, "ch1");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -85,6 +86,14 @@ namespace ECMServer.Tests
                 Assert.Equal(300, s.FirmwareVersion);
                 Assert.Equal(7, s.DeviceID);
                 Assert.Equal(1234, s.SerialNumber);
+
+                // A block that stops short ends the read and leaves the settings as they were.
+                line.Monitor.Settings = new byte[10];
+                SettingData back = null;
+                Thread read = new Thread(() => back = ser.GetSettings()) { IsBackground = true };
+                read.Start();
+                Assert.True(read.Join(15000));
+                Assert.Equal(7, back.DeviceID);
                 ser.Disconnect();
             }
         }
@@ -131,7 +140,7 @@ namespace ECMServer.Tests
 
                 using (TcpClient client = new TcpClient("127.0.0.1", port))
                 {
-                    MonitorPlayer monitor = new MonitorPlayer(client.GetStream(), client.GetStream(), 500);
+                    MonitorPlayer monitor = new MonitorPlayer(client.GetStream(), client.GetStream(), 0);
                     MonitorPlayer.Until(() => w.Server.ECMConnectionStatusToolStripStatusLabel.Text == "ECM On-Line (1)");
                     monitor.Write(MonitorPlayer.Packet(10, 1000, 2000));
                     monitor.Write(MonitorPlayer.Packet(11, 1600, 2200));
@@ -150,9 +159,18 @@ namespace ECMServer.Tests
 
                     monitor.Settings[2] = 5;
                     monitor.Settings[10] = 9;
+                    // The reader took packet 13 just now and looks again a second later, while
+                    // the handshake reply, sent at once, waits to be read.
+                    Thread.Sleep(850);
                     SettingData s = w.Server.GetSettings();
                     Assert.Equal(5, s.CT2Type);
                     Assert.Equal(9, s.DeviceID);
+
+                    // A command with no reply ends the exchange, and packets are read again.
+                    monitor.Unanswered = "SET";
+                    w.Server.GetSettings();
+                    monitor.Write(MonitorPlayer.Packet(14, 4000, 3000));
+                    MonitorPlayer.Until(() => w.Server.CurrentECMData.Seconds == 14);
                 }
                 w.Server.Disconnect();
                 MonitorPlayer.Until(() => w.Server.ECMConnectionStatusToolStripStatusLabel.Text == "ECM Off-Line");

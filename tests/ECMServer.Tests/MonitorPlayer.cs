@@ -15,6 +15,7 @@ namespace ECMServer.Tests
         private Stream m_output;
         private int m_ack_delay;
         public byte[] Settings = new byte[32];
+        public string Unanswered;   // a command that gets no reply
 
         public MonitorPlayer(Stream input, Stream output, int ackDelay)
         {
@@ -41,9 +42,15 @@ namespace ECMServer.Tests
                     }
                     else if ((text += (char)b).Length == 3)
                     {
-                        Write(0xFC);
+                        if (text != Unanswered)
+                            Write(0xFC);
                         if (text == "RCV")
-                            Write(Settings);
+                        {
+                            // The block comes in two parts, as it can over TCP.
+                            Write(Settings.Take(8).ToArray());
+                            Thread.Sleep(200);
+                            Write(Settings.Skip(8).ToArray());
+                        }
                         text = "";
                     }
                 }
