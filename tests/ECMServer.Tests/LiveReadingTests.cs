@@ -140,7 +140,7 @@ namespace ECMServer.Tests
 
                 using (TcpClient client = new TcpClient("127.0.0.1", port))
                 {
-                    MonitorPlayer monitor = new MonitorPlayer(client.GetStream(), client.GetStream(), 0);
+                    MonitorPlayer monitor = new MonitorPlayer(client.GetStream(), client.GetStream());
                     MonitorPlayer.Until(() => w.Server.ECMConnectionStatusToolStripStatusLabel.Text == "ECM On-Line (1)");
                     monitor.Write(MonitorPlayer.Packet(10, 1000, 2000));
                     monitor.Write(MonitorPlayer.Packet(11, 1600, 2200));

@@ -13,14 +13,12 @@ namespace ECMServer.Tests
     internal class MonitorPlayer
     {
         private Stream m_output;
-        private int m_ack_delay;
         public byte[] Settings = new byte[32];
         public string Unanswered;   // a command that gets no reply
 
-        public MonitorPlayer(Stream input, Stream output, int ackDelay)
+        public MonitorPlayer(Stream input, Stream output)
         {
             m_output = output;
-            m_ack_delay = ackDelay;
             Thread t = new Thread(() => Answer(input));
             t.IsBackground = true;
             t.Start();
@@ -37,7 +35,6 @@ namespace ECMServer.Tests
                     if (b == 0xFC)
                     {
                         text = "";
-                        Thread.Sleep(m_ack_delay);
                         Write(0xFC);
                     }
                     else if ((text += (char)b).Length == 3)
@@ -125,7 +122,7 @@ namespace ECMServer.Tests
             MonitorPlayer.Until(() => File.Exists(PortName) && File.Exists(MonitorEnd));
             m_in = new FileStream(MonitorEnd, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
             m_out = new FileStream(MonitorEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-            Monitor = new MonitorPlayer(m_in, m_out, 0);
+            Monitor = new MonitorPlayer(m_in, m_out);
         }
 
         public void Dispose()
