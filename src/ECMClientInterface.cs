@@ -49,7 +49,7 @@ namespace ECMServer
         public delegate void ReceivedMessageEventHandler(object sender, string message);
 
         // List of active clients.
-        private ArrayList mm_client_sockets = new ArrayList();
+        private ArrayList m_client_sockets = new ArrayList();
         TimerCallback timerDelegate;
         System.Threading.Timer stateTimer;
 
@@ -70,14 +70,14 @@ namespace ECMServer
         {
             if (m_keepalive == true)
             {
-                lock (mm_client_sockets.SyncRoot)
+                lock (m_client_sockets.SyncRoot)
                 {
-                    if (mm_client_sockets.Count > 0)
+                    if (m_client_sockets.Count > 0)
                     {
-                        for (int i = 0; i <= mm_client_sockets.Count - 1; i++)
+                        for (int i = 0; i <= m_client_sockets.Count - 1; i++)
                         {
                             SendDebug("Trigger Realtime on client # " + i.ToString());
-                            ((ClientHandler)mm_client_sockets[i]).RealTime();
+                            ((ClientHandler)m_client_sockets[i]).RealTime();
                         }
                     }
                 }
@@ -107,9 +107,9 @@ namespace ECMServer
 
                 // Update all active ClientHandler objects.
                 ClientHandler item = null;
-                for (int i = 0; i <= mm_client_sockets.Count - 1; i++)
+                for (int i = 0; i <= m_client_sockets.Count - 1; i++)
                 {
-                    item = (ClientHandler)mm_client_sockets[i];
+                    item = (ClientHandler)m_client_sockets[i];
                     item.DebugLevel = value;
                 }
             }
@@ -130,7 +130,7 @@ namespace ECMServer
         {
             get
             {
-                if (mm_client_sockets.Count > 0)
+                if (m_client_sockets.Count > 0)
                     return true;
                 else
                     return false;
@@ -205,16 +205,16 @@ namespace ECMServer
                     // Check we have a valid local tcp_client object and don't reuse.
                     client = m_tcp_listener.AcceptTcpClient();
 
-                    lock (mm_client_sockets.SyncRoot)
+                    lock (m_client_sockets.SyncRoot)
                     {
                         // Add this accepted connection to the client socket list.
                         int socket_list_index = 0;
-                        socket_list_index = mm_client_sockets.Add(new ClientHandler(ref client, m_server, this));
-                        ((ClientHandler)mm_client_sockets[socket_list_index]).DebugLevel = m_debug_level;
-                        ((ClientHandler)mm_client_sockets[socket_list_index]).DebugMessage += new ClientHandler.DebugMessageEventHandler(Client_DebugMessage);
+                        socket_list_index = m_client_sockets.Add(new ClientHandler(ref client, m_server, this));
+                        ((ClientHandler)m_client_sockets[socket_list_index]).DebugLevel = m_debug_level;
+                        ((ClientHandler)m_client_sockets[socket_list_index]).DebugMessage += new ClientHandler.DebugMessageEventHandler(Client_DebugMessage);
 
                         // Start the handler object.
-                        ((ClientHandler)mm_client_sockets[socket_list_index]).Start();
+                        ((ClientHandler)m_client_sockets[socket_list_index]).Start();
 
                         if (ConectionStatusChanged != null)
                             ConectionStatusChanged(this);
@@ -253,17 +253,17 @@ namespace ECMServer
         public void Disconnect()
         {
             // Loop through all ClientHandler objects.
-            lock (mm_client_sockets.SyncRoot)
+            lock (m_client_sockets.SyncRoot)
             {
-                if (mm_client_sockets.Count > 0)
+                if (m_client_sockets.Count > 0)
                 {
-                    for (int i = 0; i <= mm_client_sockets.Count - 1; i++)
+                    for (int i = 0; i <= m_client_sockets.Count - 1; i++)
                     {
                         SendDebug("Disconnecting client # " + i.ToString());
-                        ((ClientHandler)mm_client_sockets[i]).Disconnect();
+                        ((ClientHandler)m_client_sockets[i]).Disconnect();
 
                         // Remove this client socket from the list.
-                        mm_client_sockets.RemoveAt(i);
+                        m_client_sockets.RemoveAt(i);
                         i--;
 
                         if (ConectionStatusChanged != null)
@@ -282,14 +282,14 @@ namespace ECMServer
             do
             {
                 // Lock access check and cleanup any old or dead connections.
-                lock (mm_client_sockets.SyncRoot)
+                lock (m_client_sockets.SyncRoot)
                 {
-                    for (int i = 0; i <= mm_client_sockets.Count - 1; i++)
+                    for (int i = 0; i <= m_client_sockets.Count - 1; i++)
                     {
-                        if (((ClientHandler)mm_client_sockets[i]).Alive == false)
+                        if (((ClientHandler)m_client_sockets[i]).Alive == false)
                         {
                             // Remove this client socket from the list.
-                            mm_client_sockets.RemoveAt(i);
+                            m_client_sockets.RemoveAt(i);
                             i--;
 
                             if (ConectionStatusChanged != null)
@@ -330,9 +330,9 @@ namespace ECMServer
         private void Ecm_TriggeredECMDataUpdated()
         {
             ClientHandler mclient = null;
-            for (int i = 0; i <= mm_client_sockets.Count - 1; i++)
+            for (int i = 0; i <= m_client_sockets.Count - 1; i++)
             {
-                mclient = (ClientHandler)mm_client_sockets[i];
+                mclient = (ClientHandler)m_client_sockets[i];
 
                 mclient.ProcessReceivedMessage("getALL");
             }
@@ -529,21 +529,21 @@ namespace ECMServer
                                 SendDebug("ReadFromClient: " + ex.Message, DebugLevel.ErrorsOnly);
                             }
 
-                            string in_mm_use_specification_required = m_encoding.GetString(in_buffer, 0,
+                            string in_message = m_encoding.GetString(in_buffer, 0,
                                 j).Trim(new char[] { '\0' });
 
-                            ProcessReceivedMessage(in_mm_use_specification_required);
+                            ProcessReceivedMessage(in_message);
                         }
                         else
                         {
                             try
                             {
                                 nDataRead = m_stream.Read(m_buffer, 0, m_client.ReceiveBufferSize);
-                                string in_mm_use_specification_required = m_encoding.GetString(m_buffer, 0,
+                                string in_message = m_encoding.GetString(m_buffer, 0,
                                     nDataRead).Trim(new char[] { '\0' });
-                                SendDebug("Received Data: " + in_mm_use_specification_required, DebugLevel.Verbose);
+                                SendDebug("Received Data: " + in_message, DebugLevel.Verbose);
 
-                                ProcessReceivedMessage(in_mm_use_specification_required);
+                                ProcessReceivedMessage(in_message);
 
                             }
                             catch (Exception ex)
@@ -1140,10 +1140,10 @@ namespace ECMServer
 
             private void SendRaw()
             {
-                byte[] rightBuffer = new byte[44];
+                byte[] packetArray = new byte[44];
                 byte[] eom_byte = { 0xFC };
 
-                int nValue32 = 0;
+                int sum = 0;
                 UInt64 tc_valueu64 = 0;
 
                 if (m_server.CurrentECMData.ContainsData == false)
@@ -1152,78 +1152,78 @@ namespace ECMServer
                     return;
                 }
 
-                rightBuffer[0] = 0xFE;   // Header
-                rightBuffer[1] = 0xFF;   // Header
-                rightBuffer[2] = 0x03;   // Status byte
+                packetArray[0] = 0xFE;   // Header
+                packetArray[1] = 0xFF;   // Header
+                packetArray[2] = 0x03;   // Status byte
 
                 tc_valueu64 = Convert.ToUInt64(m_server.CurrentECMData.Volts * 10);
-                rightBuffer[3] = (byte)((tc_valueu64 & 0xFF00) >> 8);
-                rightBuffer[4] = (byte)(tc_valueu64 & 0x00FF);
+                packetArray[3] = (byte)((tc_valueu64 & 0xFF00) >> 8);
+                packetArray[4] = (byte)(tc_valueu64 & 0x00FF);
 
-                rightBuffer[5] = (byte)(m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x00000000000000FF);
-                rightBuffer[6] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x000000000000FF00) >> 8);
-                rightBuffer[7] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x0000000000FF0000) >> 16);
-                rightBuffer[8] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x00000000FF000000) >> 24);
-                rightBuffer[9] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x000000FF00000000) >> 32);
+                packetArray[5] = (byte)(m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x00000000000000FF);
+                packetArray[6] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x000000000000FF00) >> 8);
+                packetArray[7] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x0000000000FF0000) >> 16);
+                packetArray[8] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x00000000FF000000) >> 24);
+                packetArray[9] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecond & 0x000000FF00000000) >> 32);
 
-                rightBuffer[10] = (byte)(m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x00000000000000FF);
-                rightBuffer[11] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x000000000000FF00) >> 8);
-                rightBuffer[12] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x0000000000FF0000) >> 16);
-                rightBuffer[13] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x00000000FF000000) >> 24);
-                rightBuffer[14] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x000000FF00000000) >> 32);
+                packetArray[10] = (byte)(m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x00000000000000FF);
+                packetArray[11] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x000000000000FF00) >> 8);
+                packetArray[12] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x0000000000FF0000) >> 16);
+                packetArray[13] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x00000000FF000000) >> 24);
+                packetArray[14] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecond & 0x000000FF00000000) >> 32);
 
-                rightBuffer[15] = (byte)(m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x00000000000000FF);
-                rightBuffer[16] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x000000000000FF00) >> 8);
-                rightBuffer[17] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x0000000000FF0000) >> 16);
-                rightBuffer[18] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x00000000FF000000) >> 24);
-                rightBuffer[19] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x000000FF00000000) >> 32);
+                packetArray[15] = (byte)(m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x00000000000000FF);
+                packetArray[16] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x000000000000FF00) >> 8);
+                packetArray[17] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x0000000000FF0000) >> 16);
+                packetArray[18] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x00000000FF000000) >> 24);
+                packetArray[19] = (byte)((m_server.CurrentECMData.Channel1AccumulatedWattSecondPolarized & 0x000000FF00000000) >> 32);
 
-                rightBuffer[20] = (byte)(m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x00000000000000FF);
-                rightBuffer[21] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x000000000000FF00) >> 8);
-                rightBuffer[22] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x0000000000FF0000) >> 16);
-                rightBuffer[23] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x00000000FF000000) >> 24);
-                rightBuffer[24] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x000000FF00000000) >> 32);
+                packetArray[20] = (byte)(m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x00000000000000FF);
+                packetArray[21] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x000000000000FF00) >> 8);
+                packetArray[22] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x0000000000FF0000) >> 16);
+                packetArray[23] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x00000000FF000000) >> 24);
+                packetArray[24] = (byte)((m_server.CurrentECMData.Channel2AccumulatedWattSecondPolarized & 0x000000FF00000000) >> 32);
 
-                rightBuffer[25] = 0;             // WS MSB
-                rightBuffer[26] = 0;             // NV MSB
-                rightBuffer[27] = 0;             // Polarity MSB
-                rightBuffer[28] = 0;             // Multiplier MSB
-                rightBuffer[29] = 0;             // Serial MSB
+                packetArray[25] = 0;             // WS MSB
+                packetArray[26] = 0;             // NV MSB
+                packetArray[27] = 0;             // Polarity MSB
+                packetArray[28] = 0;             // Multiplier MSB
+                packetArray[29] = 0;             // Serial MSB
 
-                rightBuffer[30] = 0;
-                rightBuffer[30] |= 0x80;        // EC-M
+                packetArray[30] = 0;
+                packetArray[30] |= 0x80;        // EC-M
 
                 // 31, Bypass kWh, no bypass
-                rightBuffer[32] = 0x00;
+                packetArray[32] = 0x00;
 
                 // I
                 tc_valueu64 = Convert.ToUInt64(m_server.CurrentECMData.Channel1Amperage * 100);
-                rightBuffer[33] = (byte)(tc_valueu64 & 0x000000FF);
-                rightBuffer[34] = (byte)((tc_valueu64 & 0x0000FF00) >> 8);
+                packetArray[33] = (byte)(tc_valueu64 & 0x000000FF);
+                packetArray[34] = (byte)((tc_valueu64 & 0x0000FF00) >> 8);
 
                 tc_valueu64 = Convert.ToUInt64(m_server.CurrentECMData.Channel2Amperage * 100);
-                rightBuffer[35] = (byte)(tc_valueu64 & 0x000000FF);
-                rightBuffer[36] = (byte)((tc_valueu64 & 0x0000FF00) >> 8);
+                packetArray[35] = (byte)(tc_valueu64 & 0x000000FF);
+                packetArray[36] = (byte)((tc_valueu64 & 0x0000FF00) >> 8);
 
                 // TC, assuming little endian
                 tc_valueu64 = Convert.ToUInt64(m_server.CurrentECMData.Seconds);
-                rightBuffer[37] = (byte)(tc_valueu64 & 0x00000000000000FF);
-                rightBuffer[38] = (byte)((tc_valueu64 & 0x000000000000FF00) >> 8);
-                rightBuffer[39] = (byte)((tc_valueu64 & 0x0000000000FF0000) >> 16);
+                packetArray[37] = (byte)(tc_valueu64 & 0x00000000000000FF);
+                packetArray[38] = (byte)((tc_valueu64 & 0x000000000000FF00) >> 8);
+                packetArray[39] = (byte)((tc_valueu64 & 0x0000000000FF0000) >> 16);
 
-                rightBuffer[40] = 0xFF;
-                rightBuffer[41] = 0xFE;
+                packetArray[40] = 0xFF;
+                packetArray[41] = 0xFE;
 
-                nValue32 = 0;
+                sum = 0;
 
                 for (int i = 0; i <= 41; i++)
                 {
-                    nValue32 += rightBuffer[i];
+                    sum += packetArray[i];
                 }
 
-                rightBuffer[42] = (byte)(nValue32 & 0xFF);
+                packetArray[42] = (byte)(sum & 0xFF);
 
-                SendDebug("Packet checksum = " + rightBuffer[42].ToString(), DebugLevel.VeryVerbose);
+                SendDebug("Packet checksum = " + packetArray[42].ToString(), DebugLevel.VeryVerbose);
 
 
 
@@ -1235,7 +1235,7 @@ namespace ECMServer
                         try
                         {
                             SendDebug("Writing raw packet to : " + this.PublicIPAddress, DebugLevel.VeryVerbose);
-                            m_stream.Write(rightBuffer, 0, 42 + 1);
+                            m_stream.Write(packetArray, 0, 42 + 1);
                             m_stream.Write(eom_byte, 0, 1);
                         }
                         catch (Exception ex)
