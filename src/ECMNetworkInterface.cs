@@ -825,12 +825,12 @@ namespace ECMServer
 				m_ch1_polarity = (polarity1 > 0) ? true : false;
 				m_ch2_polarity = (polarity2 > 0) ? true : false;
 
-				int frequency = 0;
-				byte[] f_bytes = new byte[2] {b[29], b[30] };
+				int ext_din = 0;
+				byte[] ext_din_bytes = new byte[2] {b[29], b[30] };
 				// Combines b[29], b[30] and b[32] into one value, with b[29] in the high byte.
 				// Example: 0x01, 0x02, 0x03 give 0x010203.
-				frequency = ((int)BytesToLong(f_bytes)) << 8;
-				frequency |= b[32];
+				ext_din = ((int)BytesToLong(ext_din_bytes)) << 8;
+				ext_din |= b[32];
 
 				// Calculate AMPS CH1
 				double amperage_ch1 = 0;
@@ -860,7 +860,7 @@ namespace ECMServer
 				long aux3 = 0;
 				long aux4 = 0;
 				long aux5 = 0;
-				long watt_second = 0;
+				long ext_io = 0;
 
 				if (ext)
 				{
@@ -876,8 +876,8 @@ namespace ECMServer
 					aux4 = BytesToLong(aux4_arr);
 					byte[] aux5_arr = new byte[4] { b[59], b[58], b[57], b[56] };
 					aux5 = BytesToLong(aux5_arr);
-					byte[] watt_second_arr = new byte[2] { b[61], b[60] };
-					watt_second = BytesToLong(watt_second_arr);
+					byte[] ext_io_arr = new byte[2] { b[61], b[60] };
+					ext_io = BytesToLong(ext_io_arr);
 				}
 
 				// The first packet has no earlier reading to difference against, so its watts
@@ -886,16 +886,16 @@ namespace ECMServer
 				{
 					if (ext)
 						m_ecm_server_data = new ECMData(
-							frequency, DateTime.Now, 0, 0, 0, 0, 0, 0, 0,
+							ext_din, DateTime.Now, 0, 0, 0, 0, 0, 0, 0,
 							kwh_ch1, kwh_ch2, vol,
 							amperage_ch1, amperage_ch2,
 							ch1, ch2, ch1 + m_reset_ch1, ch2 + m_reset_ch2, seconds, ch1_polar, ch2_polar,
 							ch1_polar + m_reset_ch1_power, ch2_polar + m_reset_ch2_power,
-							aux1, aux2, aux3, aux4, aux5, watt_second, //add in new extended readings
+							aux1, aux2, aux3, aux4, aux5, ext_io, //add in new extended readings
 							polarity1, polarity2);
 					else
 						m_ecm_server_data = new ECMData(
-							frequency, DateTime.Now, 0, 0, 
+							ext_din, DateTime.Now, 0, 0, 
 							kwh_ch1, kwh_ch2, vol,
 							amperage_ch1, amperage_ch2,
 							ch1, ch2, ch1 + m_reset_ch1, ch2 + m_reset_ch2, seconds, ch1_polar, ch2_polar,
@@ -914,36 +914,36 @@ namespace ECMServer
 					long wcaux4 = 0;	
 					long wcaux5 = 0;	
 
-					long watt_sec = 0;
+					long seconds_diff = 0;
 
 					// Average watts equals the watt-second change divided by the seconds elapsed.
 					// Example: 3000 Ws over 10 s is 300 W. If the seconds counter has not advanced
 					// (a repeated or out-of-order packet), the watts stay 0 and no division by
 					// zero occurs.
-					watt_sec = seconds - m_prev_ecm_server_data.Seconds;
+					seconds_diff = seconds - m_prev_ecm_server_data.Seconds;
 
-					if (watt_sec > 0) 
+					if (seconds_diff > 0) 
 					{
 						watts_cur1 = ch1 - m_prev_ecm_server_data.Channel1AccumulatedWattSecond;
-						watts_cur1 = watts_cur1 / watt_sec;
+						watts_cur1 = watts_cur1 / seconds_diff;
 
 						watts_cur2 = ch2 - m_prev_ecm_server_data.Channel2AccumulatedWattSecond;
-						watts_cur2 = watts_cur2 / watt_sec;
+						watts_cur2 = watts_cur2 / seconds_diff;
 
 						wcaux1 = aux1 - m_prev_ecm_server_data.Aux1AccumulatedWattSecond;
-						wcaux1 = wcaux1 / watt_sec;
+						wcaux1 = wcaux1 / seconds_diff;
 
 						wcaux2 = aux2 - m_prev_ecm_server_data.Aux2AccumulatedWattSecond;
-						wcaux2 = wcaux2 / watt_sec;
+						wcaux2 = wcaux2 / seconds_diff;
 						
 						wcaux3 = aux3 - m_prev_ecm_server_data.Aux3AccumulatedWattSecond;
-						wcaux3 = wcaux3 / watt_sec;
+						wcaux3 = wcaux3 / seconds_diff;
 						
 						wcaux4 = aux4 - m_prev_ecm_server_data.Aux4AccumulatedWattSecond;
-						wcaux4 = wcaux4 / watt_sec;
+						wcaux4 = wcaux4 / seconds_diff;
 						
 						wcaux5 = aux5 - m_prev_ecm_server_data.Aux5AccumulatedWattSecond;
-						wcaux5 = wcaux5 / watt_sec;
+						wcaux5 = wcaux5 / seconds_diff;
 
 						SendDebug("Watts CH1: " + watts_cur1.ToString(), DebugLevel.VeryVerbose);
 						SendDebug("Watts CH2: " + watts_cur2.ToString(), DebugLevel.VeryVerbose);
@@ -951,7 +951,7 @@ namespace ECMServer
 
 					if (ext)
 						m_ecm_server_data = new ECMData(
-							frequency, DateTime.Now, 
+							ext_din, DateTime.Now, 
 							(int)watts_cur1, 
 							(int)watts_cur2, 
 							(int)wcaux1, 
@@ -963,11 +963,11 @@ namespace ECMServer
 							amperage_ch1, amperage_ch2,
 							ch1, ch2, ch1 + m_reset_ch1, ch2 + m_reset_ch2, seconds, ch1_polar, ch2_polar,
 							ch1_polar + m_reset_ch1_power, ch2_polar + m_reset_ch2_power,
-							aux1, aux2, aux3, aux4, aux5, watt_second,
+							aux1, aux2, aux3, aux4, aux5, ext_io,
 							polarity1, polarity2);
 					else
 						m_ecm_server_data = new ECMData(
-							frequency, DateTime.Now, (int)watts_cur1, (int)watts_cur2,
+							ext_din, DateTime.Now, (int)watts_cur1, (int)watts_cur2,
 							kwh_ch1, kwh_ch2, vol,
 							amperage_ch1, amperage_ch2,
 							ch1, ch2, ch1 + m_reset_ch1, ch2 + m_reset_ch2, seconds, ch1_polar, ch2_polar,
