@@ -210,7 +210,7 @@ namespace ECMServer
         /// Counter values of the latest reading (or of Init); subtracted from the next raw
         /// reading.
         /// </summary>
-        private long startm_seconds;
+        private long start_seconds;
         private long start_watts;
         private long start_watts_p;
         
@@ -228,7 +228,7 @@ namespace ECMServer
         /// </summary>
         public a_time_frame Type { get { return this.length; } }
         public string Channel { get { return this.channel; } }
-        public long SSeconds { get { return this.startm_seconds; } }
+        public long SSeconds { get { return this.start_seconds; } }
         public long SWatts { get { return this.start_watts; } }
         public long SPWatts { get { return this.start_watts_p; } }
         public int Year { get { return this.year; } }
@@ -314,7 +314,7 @@ namespace ECMServer
         /// </summary>
         public void Init(long sec, long w, long p, DateTime lu, int y)
         {
-            this.startm_seconds = sec;
+            this.start_seconds = sec;
             this.start_watts = w;
             this.start_watts_p = p;
             this.last_update = lu;
@@ -406,15 +406,15 @@ namespace ECMServer
 
             // The seconds counter wraps at 0x01000000 (16,777,216). Example: start 16,777,200 and
             // s 10 gives 16,777,216 - 16,777,200 + 10 = 26.
-            if (s < this.startm_seconds)
+            if (s < this.start_seconds)
             {
                 //	overlow observed
-                this.seconds = 0x01000000 - this.startm_seconds + s;
+                this.seconds = 0x01000000 - this.start_seconds + s;
             }
             else
             {
                 //	normal accumulation	
-                this.seconds = s - this.startm_seconds;
+                this.seconds = s - this.start_seconds;
             }
 
             //	power accumulator
@@ -438,7 +438,7 @@ namespace ECMServer
                         this.power_n[curr_time.Minute] = this.watts;
                         this.power_p[curr_time.Minute] = this.watts_p;
 
-                        this.startm_seconds = s;
+                        this.start_seconds = s;
                         this.start_watts = w;
                         this.start_watts_p = p;
                     }
@@ -459,7 +459,7 @@ namespace ECMServer
                         this.power_n[curr_time.Hour] = this.watts;
                         this.power_p[curr_time.Hour] = this.watts_p;
 
-                        this.startm_seconds = s;
+                        this.start_seconds = s;
                         this.start_watts = w;
                         this.start_watts_p = p;
                     }
@@ -481,7 +481,7 @@ namespace ECMServer
                         this.power_n[curr_time.Day - 1] = this.watts;
                         this.power_p[curr_time.Day - 1] = this.watts_p;
 
-                        this.startm_seconds = s;
+                        this.start_seconds = s;
                         this.start_watts = w;
                         this.start_watts_p = p;
                     }
@@ -502,7 +502,7 @@ namespace ECMServer
                         this.power_n[curr_time.Month - 1] = this.watts;
                         this.power_p[curr_time.Month - 1] = this.watts_p;
 
-                        this.startm_seconds = s;
+                        this.start_seconds = s;
                         this.start_watts = w;
                         this.start_watts_p = p;
                     }
@@ -526,7 +526,7 @@ namespace ECMServer
             // Set after the switch so the next call compares against this reading's time for
             // rollover, and takes its difference from this reading's counters.
             this.last_update = curr_time;
-            this.startm_seconds = s;
+            this.start_seconds = s;
             this.start_watts = w;
             this.start_watts_p = p;
         }

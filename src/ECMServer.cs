@@ -92,7 +92,7 @@ namespace ECMServer
         private bool m_is_connected = false;
         private static int WM_QUERYENDSESSION = 0x0011;
 
-        private static EventWaitHandle wait_form_ecm_serm_data = new AutoResetEvent(false);
+        private static EventWaitHandle wait_for_ecm_ser_data = new AutoResetEvent(false);
 
         #endregion
 
@@ -967,7 +967,7 @@ namespace ECMServer
             m_currentdata = m_ecm_ser.CurrentECMData;
             // The AutoResetEvent releases one thread waiting for fresh serial data and then resets
             // itself.
-            wait_form_ecm_serm_data.Set();
+            wait_for_ecm_ser_data.Set();
             
             // Every reading updates m_currentdata. The grid receives only periodic readings, or
             // only triggered ones, depending on UpdateOnTriggersOnly, and only while ShowRealtime
@@ -979,7 +979,7 @@ namespace ECMServer
         private void ECM_TriggeredECMDataUpdated(object sender, System.EventArgs e)
         {
             m_currentdata = m_ecm_ser.CurrentECMData;            
-            wait_form_ecm_serm_data.Set();
+            wait_for_ecm_ser_data.Set();
 
             // This is the mirror of the periodic handler. Triggered readings go to the grid only
             // when UpdateOnTriggersOnly is set.
@@ -990,7 +990,7 @@ namespace ECMServer
         private void TcpECM_ECMDataUpdated(object sender, powerEventArgs e)
         {
             // Network readings update m_currentdata, but unlike serial ones they do not signal
-            // wait_form_ecm_serm_data.
+            // wait_for_ecm_ser_data.
             m_currentdata = e.GetData;
             if (!this.UpdateOnTriggersOnly & this.ShowRealtime)
                 AddECMData(e.GetData);
