@@ -14,9 +14,8 @@ namespace ECMServer
         #region Variable Declarations
 
         /// <summary>
-        /// These indices equal the DataGridView column positions set in SetupGridColumns and the
-        /// DisplayColumns bit numbers. Changing one without the others shows or hides the wrong
-        /// column.
+        /// These indices are the DataGridView column positions set in SetupGridColumns and the
+        /// DisplayColumns bit numbers that the View menu sets.
         /// </summary>
         private const int H_ID = 1;
         private const int H_TS = 2;
@@ -1428,40 +1427,40 @@ namespace ECMServer
             this.DataGridView1.Columns[0].Width = 20;
             this.DataGridView1.Columns[0].Visible = false;
 
-            this.DataGridView1.Columns[1].HeaderText = "ID";
-            this.DataGridView1.Columns[1].Width = 28;
+            this.DataGridView1.Columns[H_ID].HeaderText = "ID";
+            this.DataGridView1.Columns[H_ID].Width = 28;
 
-            this.DataGridView1.Columns[2].HeaderText = "Timestamp";
+            this.DataGridView1.Columns[H_TS].HeaderText = "Timestamp";
 
-            this.DataGridView1.Columns[3].HeaderText = "CH1 Watts";
-            this.DataGridView1.Columns[4].HeaderText = "CH2 Watts";
-            this.DataGridView1.Columns[5].HeaderText = "AUX1 Watts";
-            this.DataGridView1.Columns[6].HeaderText = "AUX2 Watts";
-            this.DataGridView1.Columns[7].HeaderText = "AUX3 Watts";
-            this.DataGridView1.Columns[8].HeaderText = "AUX4 Watts";
-            this.DataGridView1.Columns[9].HeaderText = "AUX5 Watts";
-            this.DataGridView1.Columns[10].HeaderText = "CH1 KWh";
-            this.DataGridView1.Columns[11].HeaderText = "CH2 KWh";
-            this.DataGridView1.Columns[12].HeaderText = "Volts";
-            this.DataGridView1.Columns[13].HeaderText = "CH1 Amps";
-            this.DataGridView1.Columns[14].HeaderText = "CH2 Amps";
-            this.DataGridView1.Columns[15].HeaderText = "CH1 Watt Sec.";
-            this.DataGridView1.Columns[16].HeaderText = "CH2 Watt Sec.";
-            this.DataGridView1.Columns[17].HeaderText = "CH1 Total Watt Sec.";
-            this.DataGridView1.Columns[18].HeaderText = "CH2 Total Watt Sec.";
-            this.DataGridView1.Columns[19].HeaderText = "Seconds";
-            this.DataGridView1.Columns[20].HeaderText = "CH1 Polarized Watt Sec.";
-            this.DataGridView1.Columns[21].HeaderText = "CH2 Polarized Watt Sec.";
-            this.DataGridView1.Columns[22].HeaderText = "CH1 Total Polarized Watt Sec.";
-            this.DataGridView1.Columns[23].HeaderText = "CH2 Total Polarized Watt Sec.";
-            this.DataGridView1.Columns[24].HeaderText = "AUX1 Watt Sec.";
-            this.DataGridView1.Columns[25].HeaderText = "AUX2 Watt Sec.";
-            this.DataGridView1.Columns[26].HeaderText = "AUX3 Watt Sec.";
-            this.DataGridView1.Columns[27].HeaderText = "AUX4 Watt Sec.";
-            this.DataGridView1.Columns[28].HeaderText = "AUX5 Watt Sec.";
-            this.DataGridView1.Columns[29].HeaderText = "AUX5 DC Volts";
-            this.DataGridView1.Columns[30].HeaderText = "CH1 Polarity";
-            this.DataGridView1.Columns[31].HeaderText = "CH2 Polarity";
+            this.DataGridView1.Columns[H_WT1].HeaderText = "CH1 Watts";
+            this.DataGridView1.Columns[H_WT2].HeaderText = "CH2 Watts";
+            this.DataGridView1.Columns[H_AW1].HeaderText = "AUX1 Watts";
+            this.DataGridView1.Columns[H_AW2].HeaderText = "AUX2 Watts";
+            this.DataGridView1.Columns[H_AW3].HeaderText = "AUX3 Watts";
+            this.DataGridView1.Columns[H_AW4].HeaderText = "AUX4 Watts";
+            this.DataGridView1.Columns[H_AW5].HeaderText = "AUX5 Watts";
+            this.DataGridView1.Columns[H_KW1].HeaderText = "CH1 KWh";
+            this.DataGridView1.Columns[H_KW2].HeaderText = "CH2 KWh";
+            this.DataGridView1.Columns[H_VTS].HeaderText = "Volts";
+            this.DataGridView1.Columns[H_AM1].HeaderText = "CH1 Amps";
+            this.DataGridView1.Columns[H_AM2].HeaderText = "CH2 Amps";
+            this.DataGridView1.Columns[H_WS1].HeaderText = "CH1 Watt Sec.";
+            this.DataGridView1.Columns[H_WS2].HeaderText = "CH2 Watt Sec.";
+            this.DataGridView1.Columns[H_TW1].HeaderText = "CH1 Total Watt Sec.";
+            this.DataGridView1.Columns[H_TW2].HeaderText = "CH2 Total Watt Sec.";
+            this.DataGridView1.Columns[H_SEC].HeaderText = "Seconds";
+            this.DataGridView1.Columns[H_PW1].HeaderText = "CH1 Polarized Watt Sec.";
+            this.DataGridView1.Columns[H_PW2].HeaderText = "CH2 Polarized Watt Sec.";
+            this.DataGridView1.Columns[H_PT1].HeaderText = "CH1 Total Polarized Watt Sec.";
+            this.DataGridView1.Columns[H_PT2].HeaderText = "CH2 Total Polarized Watt Sec.";
+            this.DataGridView1.Columns[H_AS1].HeaderText = "AUX1 Watt Sec.";
+            this.DataGridView1.Columns[H_AS2].HeaderText = "AUX2 Watt Sec.";
+            this.DataGridView1.Columns[H_AS3].HeaderText = "AUX3 Watt Sec.";
+            this.DataGridView1.Columns[H_AS4].HeaderText = "AUX4 Watt Sec.";
+            this.DataGridView1.Columns[H_AS5].HeaderText = "AUX5 Watt Sec.";
+            this.DataGridView1.Columns[H_AV5].HeaderText = "AUX5 DC Volts";
+            this.DataGridView1.Columns[H_PO1].HeaderText = "CH1 Polarity";
+            this.DataGridView1.Columns[H_PO2].HeaderText = "CH2 Polarity";
 
             // Bit j of DisplayColumns controls grid column j, the same index as the H_ constants.
             // For example, DisplayColumns = 0x18 (bits 3 and 4) shows only "CH1 Watts" and "CH2
@@ -1490,45 +1489,45 @@ namespace ECMServer
         {
             // Bit 19 ("Seconds") and bits 0..2 have no menu item. Their visibility comes only from
             // the saved DisplayColumns value.
-            CH1WattsToolStripMenuItem.Checked = GetDisplayBit(3);
-            CH2WattsToolStripMenuItem.Checked = GetDisplayBit(4);
+            CH1WattsToolStripMenuItem.Checked = GetDisplayBit(H_WT1);
+            CH2WattsToolStripMenuItem.Checked = GetDisplayBit(H_WT2);
 
-            AUX1WattsToolStripMenuItem.Checked = GetDisplayBit(5);
-            AUX2WattsToolStripMenuItem.Checked = GetDisplayBit(6);
-            AUX3WattsToolStripMenuItem.Checked = GetDisplayBit(7);
-            AUX4WattsToolStripMenuItem.Checked = GetDisplayBit(8);
-            AUX5WattsToolStripMenuItem.Checked = GetDisplayBit(9);
+            AUX1WattsToolStripMenuItem.Checked = GetDisplayBit(H_AW1);
+            AUX2WattsToolStripMenuItem.Checked = GetDisplayBit(H_AW2);
+            AUX3WattsToolStripMenuItem.Checked = GetDisplayBit(H_AW3);
+            AUX4WattsToolStripMenuItem.Checked = GetDisplayBit(H_AW4);
+            AUX5WattsToolStripMenuItem.Checked = GetDisplayBit(H_AW5);
 
-            CH1KWhToolStripMenuItem.Checked = GetDisplayBit(10);
-            CH2KWhToolStripMenuItem.Checked = GetDisplayBit(11);
+            CH1KWhToolStripMenuItem.Checked = GetDisplayBit(H_KW1);
+            CH2KWhToolStripMenuItem.Checked = GetDisplayBit(H_KW2);
 
-            VoltsToolStripMenuItem.Checked = GetDisplayBit(12);
+            VoltsToolStripMenuItem.Checked = GetDisplayBit(H_VTS);
 
-            CH1AmpsToolStripMenuItem.Checked = GetDisplayBit(13);
-            CH2AmpsToolStripMenuItem.Checked = GetDisplayBit(14);
+            CH1AmpsToolStripMenuItem.Checked = GetDisplayBit(H_AM1);
+            CH2AmpsToolStripMenuItem.Checked = GetDisplayBit(H_AM2);
 
-            CH1WattSecondsToolStripMenuItem.Checked = GetDisplayBit(15);
-            CH2WattSecondsToolStripMenuItem.Checked = GetDisplayBit(16);
+            CH1WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_WS1);
+            CH2WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_WS2);
 
-            CH1TotalWattSecondsToolStripMenuItem.Checked = GetDisplayBit(17);
-            CH2TotalWattSecondsToolStripMenuItem.Checked = GetDisplayBit(18);
+            CH1TotalWattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_TW1);
+            CH2TotalWattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_TW2);
             
-            CH1PolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(20);
-            CH2PolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(21);
+            CH1PolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_PW1);
+            CH2PolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_PW2);
 
-            CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(22);
-            CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(23);
+            CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_PT1);
+            CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_PT2);
 
-            AUX2WattSecondsToolStripMenuItem.Checked = GetDisplayBit(25);
-            AUX3WattSecondsToolStripMenuItem.Checked = GetDisplayBit(26);
-            AUX1WattSecondsToolStripMenuItem.Checked = GetDisplayBit(24);
-            AUX4WattSecondsToolStripMenuItem.Checked = GetDisplayBit(27);
-            AUX5WattSecondsToolStripMenuItem.Checked = GetDisplayBit(28);
+            AUX2WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_AS2);
+            AUX3WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_AS3);
+            AUX1WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_AS1);
+            AUX4WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_AS4);
+            AUX5WattSecondsToolStripMenuItem.Checked = GetDisplayBit(H_AS5);
 
-            AUX5DCVoltsToolStripMenuItem.Checked = GetDisplayBit(29);
+            AUX5DCVoltsToolStripMenuItem.Checked = GetDisplayBit(H_AV5);
 
-            CH1PolarityToolStripMenuItem.Checked = GetDisplayBit(30);
-            CH2PolarityToolStripMenuItem.Checked = GetDisplayBit(31);
+            CH1PolarityToolStripMenuItem.Checked = GetDisplayBit(H_PO1);
+            CH2PolarityToolStripMenuItem.Checked = GetDisplayBit(H_PO2);
         }
 
         /// <summary>
@@ -1571,197 +1570,197 @@ namespace ECMServer
             // The menu items do not check themselves on click, so Checked is flipped here before
             // it drives the column and the saved bit.
             CH1WattsToolStripMenuItem.Checked = !CH1WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[3].Visible = CH1WattsToolStripMenuItem.Checked;
-            SetDisplayBit(3, CH1WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_WT1].Visible = CH1WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_WT1, CH1WattsToolStripMenuItem.Checked);
         }
 
         private void CH2WattsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2WattsToolStripMenuItem.Checked = !CH2WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[4].Visible = CH2WattsToolStripMenuItem.Checked;
-            SetDisplayBit(4, CH2WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_WT2].Visible = CH2WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_WT2, CH2WattsToolStripMenuItem.Checked);
         }
 
         private void AUX1WattsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX1WattsToolStripMenuItem.Checked = !AUX1WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[5].Visible = AUX1WattsToolStripMenuItem.Checked;
-            SetDisplayBit(5, AUX1WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AW1].Visible = AUX1WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AW1, AUX1WattsToolStripMenuItem.Checked);
         }
 
         private void AUX2WattsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX2WattsToolStripMenuItem.Checked = !AUX2WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[6].Visible = AUX2WattsToolStripMenuItem.Checked;
-            SetDisplayBit(6, AUX2WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AW2].Visible = AUX2WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AW2, AUX2WattsToolStripMenuItem.Checked);
         }
 
         private void AUX3WattsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX3WattsToolStripMenuItem.Checked = !AUX3WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[7].Visible = AUX3WattsToolStripMenuItem.Checked;
-            SetDisplayBit(7, AUX3WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AW3].Visible = AUX3WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AW3, AUX3WattsToolStripMenuItem.Checked);
         }
 
         private void AUX4WattsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX4WattsToolStripMenuItem.Checked = !AUX4WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[8].Visible = AUX4WattsToolStripMenuItem.Checked;
-            SetDisplayBit(8, AUX4WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AW4].Visible = AUX4WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AW4, AUX4WattsToolStripMenuItem.Checked);
         }
 
         private void AUX5WattsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX5WattsToolStripMenuItem.Checked = !AUX5WattsToolStripMenuItem.Checked;
-            DataGridView1.Columns[9].Visible = AUX5WattsToolStripMenuItem.Checked;
-            SetDisplayBit(9, AUX5WattsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AW5].Visible = AUX5WattsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AW5, AUX5WattsToolStripMenuItem.Checked);
         }
 
         private void CH1KWhToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1KWhToolStripMenuItem.Checked = !CH1KWhToolStripMenuItem.Checked;
-            DataGridView1.Columns[10].Visible = CH1KWhToolStripMenuItem.Checked;
-            SetDisplayBit(10, CH1KWhToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_KW1].Visible = CH1KWhToolStripMenuItem.Checked;
+            SetDisplayBit(H_KW1, CH1KWhToolStripMenuItem.Checked);
         }
 
         private void CH2KWhToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2KWhToolStripMenuItem.Checked = !CH2KWhToolStripMenuItem.Checked;
-            DataGridView1.Columns[11].Visible = CH2KWhToolStripMenuItem.Checked;
-            SetDisplayBit(11, CH2KWhToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_KW2].Visible = CH2KWhToolStripMenuItem.Checked;
+            SetDisplayBit(H_KW2, CH2KWhToolStripMenuItem.Checked);
         }
 
         private void VoltsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             VoltsToolStripMenuItem.Checked = !VoltsToolStripMenuItem.Checked;
-            DataGridView1.Columns[12].Visible = VoltsToolStripMenuItem.Checked;
-            SetDisplayBit(12, VoltsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_VTS].Visible = VoltsToolStripMenuItem.Checked;
+            SetDisplayBit(H_VTS, VoltsToolStripMenuItem.Checked);
         }
 
         private void CH1AmpsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1AmpsToolStripMenuItem.Checked = !CH1AmpsToolStripMenuItem.Checked;
-            DataGridView1.Columns[13].Visible = CH1AmpsToolStripMenuItem.Checked;
-            SetDisplayBit(13, CH1AmpsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AM1].Visible = CH1AmpsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AM1, CH1AmpsToolStripMenuItem.Checked);
         }
 
         private void CH2AmpsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2AmpsToolStripMenuItem.Checked = !CH2AmpsToolStripMenuItem.Checked;
-            DataGridView1.Columns[14].Visible = CH2AmpsToolStripMenuItem.Checked;
-            SetDisplayBit(14, CH2AmpsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AM2].Visible = CH2AmpsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AM2, CH2AmpsToolStripMenuItem.Checked);
         }
 
         private void CH1WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1WattSecondsToolStripMenuItem.Checked = !CH1WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[15].Visible = CH1WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(15, CH1WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_WS1].Visible = CH1WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_WS1, CH1WattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH2WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2WattSecondsToolStripMenuItem.Checked = !CH2WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[16].Visible = CH2WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(16, CH2WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_WS2].Visible = CH2WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_WS2, CH2WattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH1TotalWattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1TotalWattSecondsToolStripMenuItem.Checked = !CH1TotalWattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[17].Visible = CH1TotalWattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(17, CH1TotalWattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_TW1].Visible = CH1TotalWattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_TW1, CH1TotalWattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH2TotalWattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2TotalWattSecondsToolStripMenuItem.Checked = !CH2TotalWattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[18].Visible = CH2TotalWattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(18, CH2TotalWattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_TW2].Visible = CH2TotalWattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_TW2, CH2TotalWattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH1PolarizedWattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1PolarizedWattSecondsToolStripMenuItem.Checked = !CH1PolarizedWattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[20].Visible = CH1PolarizedWattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(20, CH1PolarizedWattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_PW1].Visible = CH1PolarizedWattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_PW1, CH1PolarizedWattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH2PolarizedWattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2PolarizedWattSecondsToolStripMenuItem.Checked = !CH2PolarizedWattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[21].Visible = CH2PolarizedWattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(21, CH2PolarizedWattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_PW2].Visible = CH2PolarizedWattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_PW2, CH2PolarizedWattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH1TotalPolarizedWattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked = !CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[22].Visible = CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(22, CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_PT1].Visible = CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_PT1, CH1TotalPolarizedWattSecondsToolStripMenuItem.Checked);
         }
 
         private void CH2TotalPolarizedWattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked = !CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[23].Visible = CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(23, CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_PT2].Visible = CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_PT2, CH2TotalPolarizedWattSecondsToolStripMenuItem.Checked);
         }
 
         private void AUX1WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX1WattSecondsToolStripMenuItem.Checked = !AUX1WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[24].Visible = AUX1WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(24, AUX1WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AS1].Visible = AUX1WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AS1, AUX1WattSecondsToolStripMenuItem.Checked);
         }
 
         private void AUX2WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX2WattSecondsToolStripMenuItem.Checked = !AUX2WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[25].Visible = AUX2WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(25, AUX2WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AS2].Visible = AUX2WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AS2, AUX2WattSecondsToolStripMenuItem.Checked);
         }
 
         private void AUX3WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX3WattSecondsToolStripMenuItem.Checked = !AUX3WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[26].Visible = AUX3WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(26, AUX3WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AS3].Visible = AUX3WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AS3, AUX3WattSecondsToolStripMenuItem.Checked);
         }
 
         private void AUX4WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX4WattSecondsToolStripMenuItem.Checked = !AUX4WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[27].Visible = AUX4WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(27, AUX4WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AS4].Visible = AUX4WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AS4, AUX4WattSecondsToolStripMenuItem.Checked);
         }
 
         private void AUX5WattSecondsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX5WattSecondsToolStripMenuItem.Checked = !AUX5WattSecondsToolStripMenuItem.Checked;
-            DataGridView1.Columns[28].Visible = AUX5WattSecondsToolStripMenuItem.Checked;
-            SetDisplayBit(28, AUX5WattSecondsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AS5].Visible = AUX5WattSecondsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AS5, AUX5WattSecondsToolStripMenuItem.Checked);
         }
 
         private void AUX5DCVoltsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AUX5DCVoltsToolStripMenuItem.Checked = !AUX5DCVoltsToolStripMenuItem.Checked;
-            DataGridView1.Columns[29].Visible = AUX5DCVoltsToolStripMenuItem.Checked;
-            SetDisplayBit(29, AUX5DCVoltsToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_AV5].Visible = AUX5DCVoltsToolStripMenuItem.Checked;
+            SetDisplayBit(H_AV5, AUX5DCVoltsToolStripMenuItem.Checked);
         }
 
         private void CH1PolarityToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH1PolarityToolStripMenuItem.Checked = !CH1PolarityToolStripMenuItem.Checked;
-            DataGridView1.Columns[30].Visible = CH1PolarityToolStripMenuItem.Checked;
-            SetDisplayBit(30, CH1PolarityToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_PO1].Visible = CH1PolarityToolStripMenuItem.Checked;
+            SetDisplayBit(H_PO1, CH1PolarityToolStripMenuItem.Checked);
         }
 
         private void CH2PolarityToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CH2PolarityToolStripMenuItem.Checked = !CH2PolarityToolStripMenuItem.Checked;
-            DataGridView1.Columns[31].Visible = CH2PolarityToolStripMenuItem.Checked;
-            SetDisplayBit(31, CH2PolarityToolStripMenuItem.Checked);
+            DataGridView1.Columns[H_PO2].Visible = CH2PolarityToolStripMenuItem.Checked;
+            SetDisplayBit(H_PO2, CH2PolarityToolStripMenuItem.Checked);
         }
 
         #endregion
