@@ -208,8 +208,7 @@ namespace ECMServer
                     lock (m_client_sockets.SyncRoot)
                     {
                         // Add this accepted connection to the client socket list.
-                        int socket_list_index = 0;
-                        socket_list_index = m_client_sockets.Add(new ClientHandler(ref client, m_server, this));
+                        int socket_list_index = m_client_sockets.Add(new ClientHandler(ref client, m_server, this));
                         ((ClientHandler)m_client_sockets[socket_list_index]).DebugLevel = m_debug_level;
                         ((ClientHandler)m_client_sockets[socket_list_index]).DebugMessage += new ClientHandler.DebugMessageEventHandler(Client_DebugMessage);
 
@@ -579,9 +578,8 @@ namespace ECMServer
             {
                 string message;
                 string pararmeter = "";
-                string m_message = in_message;
 
-                string[] words = m_message.Split(new char[] { ' ' },
+                string[] words = in_message.Split(new char[] { ' ' },
                 StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 0)
                     return;

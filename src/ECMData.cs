@@ -189,7 +189,7 @@ namespace ECMServer
         /// </summary>
         public object Clone()
         {
-            return (ECMData)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 

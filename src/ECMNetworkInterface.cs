@@ -207,10 +207,9 @@ namespace ECMServer
 					temp_client = m_tcp_listener.AcceptTcpClient();
 					lock(m_client_sockets.SyncRoot)
 					{
-						int i = 0;
 						// Handlers are attached before Start. Start launches the reader thread,
 						// which can raise events as soon as the first packet is complete.
-						i = m_client_sockets.Add(new ecmClient(ref temp_client, m_server, this));
+						int i = m_client_sockets.Add(new ecmClient(ref temp_client, m_server, this));
 						((ecmClient)m_client_sockets[i]).ECMDataUpdated +=
 							new ecmClient.ECMDataUpdatedEventHandler(RaiseECMDataUpdateEvent);
 						((ecmClient)m_client_sockets[i]).TriggeredECMDataUpdated +=
@@ -754,13 +753,10 @@ namespace ECMServer
 			// Routine to convert byte sequence to 64bit long
 			private static long BytesToLong(byte[] b)
 			{
-				long i = 0;
-	
 				Array.Reverse(b);
 				if (b.Length < 8)
 					Array.Resize(ref b, 8);
-				i = BitConverter.ToInt64(b, 0);
-				return i;
+				return BitConverter.ToInt64(b, 0);
 			}
 
 			/// <summary>
@@ -822,8 +818,8 @@ namespace ECMServer
 				int x2 = b[31] & 0x10;
 				int polarity1 = (x1 >> 3);
 				int polarity2 = (x2 >> 4);
-				m_ch1_polarity = (polarity1 > 0) ? true : false;
-				m_ch2_polarity = (polarity2 > 0) ? true : false;
+				m_ch1_polarity = (polarity1 > 0);
+				m_ch2_polarity = (polarity2 > 0);
 
 				int ext_din = 0;
 				byte[] ext_din_bytes = new byte[2] {b[29], b[30] };
@@ -1239,9 +1235,9 @@ namespace ECMServer
 								m_ecm_settings.StorageInterval = sb[7];
 								// The firmware number is high byte first (sb[8]), while the serial
 								// number is low byte first (sb[11]).
-								m_ecm_settings.FirmwareVersion = (int)((sb[8] << 8) | sb[9]);
-								m_ecm_settings.DeviceID = (int)(sb[10]);
-								m_ecm_settings.SerialNumber = (int)((sb[12] << 8) | sb[11]);
+								m_ecm_settings.FirmwareVersion = (sb[8] << 8) | sb[9];
+								m_ecm_settings.DeviceID = sb[10];
+								m_ecm_settings.SerialNumber = (sb[12] << 8) | sb[11];
 
 								if (sb[28] == 0x00)
 								{

@@ -235,7 +235,7 @@ namespace ECMServer
             packetArray[0] = 0xFE;
             packetArray[1] = 0xFF;
             packetArray[2] = 0x01;
-            temp = Convert.ToUInt64(1195);  // 119.5 volts
+            temp = 1195;  // 119.5 volts
             // Voltage is written big-endian here, matching the decode in ProcessPacket.
             packetArray[3] = (byte)((temp & 0xFF00) >> 8);
             packetArray[4] = (byte)(temp & 0xFF);
@@ -286,7 +286,7 @@ namespace ECMServer
             packetArray[34] = (byte)((temp >> 8) & 0xFF);
 
             // channel 2 amperage
-            temp = Convert.ToUInt64(370);   // 3.70 amps
+            temp = 370;   // 3.70 amps
             packetArray[35] = (byte)(temp & 0xFF);
             packetArray[36] = (byte)((temp >> 8) & 0xFF);
 
@@ -529,12 +529,10 @@ namespace ECMServer
         /// </summary>
         private static long BytesToLong(byte[] b)
         {
-            long num = 0;
             Array.Reverse(b);
             if (b.Length < 8)
                 Array.Resize<byte>(ref b, 8);
-            num = BitConverter.ToInt64(b, 0);
-            return num;
+            return BitConverter.ToInt64(b, 0);
         }
 
         #endregion
@@ -581,7 +579,7 @@ namespace ECMServer
             // Voltage is big-endian in bytes 3..4, in tenths of a volt. For example, 1195 gives
             // 119.5 V.
             tempBytes = new byte[] { b[3], b[4] };
-            voltage=Math.Round(((double)BytesToLong(tempBytes))*.1,3);
+            voltage=Math.Round(BytesToLong(tempBytes)*.1,3);
             SendDebug("Voltage: " + voltage.ToString(), DebugLevel.VeryVerbose);
 
             ch1_wh = 0;
@@ -630,12 +628,12 @@ namespace ECMServer
             // Amps are 2 bytes, least significant first, in hundredths. For example, 920 gives
             // 9.20 A.
             tempBytes = new byte[] { b[34], b[33] };
-            ch1_amp = Math.Round(((double)BytesToLong(tempBytes)) * .01, 3);
+            ch1_amp = Math.Round(BytesToLong(tempBytes) * .01, 3);
             SendDebug("Amperage CH1: " + ch1_amp.ToString(), DebugLevel.VeryVerbose);
 
             ch2_amp = 0;
             tempBytes = new byte[] { b[36], b[35] };
-            ch2_amp = Math.Round(((double)BytesToLong(tempBytes)) * .01, 3);
+            ch2_amp = Math.Round(BytesToLong(tempBytes) * .01, 3);
             SendDebug("Amperage CH2: " + ch2_amp.ToString(), DebugLevel.VeryVerbose);
 
             seconds = 0;
@@ -683,19 +681,13 @@ namespace ECMServer
             else
             {
 
-                long watts1_diff;
-                
-                watts1_diff = 0;
-
+                long watts1_diff = 0;
                 long watts2_diff = 0;
                 long aux1Watts = 0;
                 long aux2Watts = 0;
                 long aux3Watts = 0;
                 long aux4Watts = 0;
                 long aux5Watts = 0;
-
-
-                watts1_diff = 0;
 
                 // Average watts = delta watt-seconds / delta device seconds, using integer
                 // division. For example, 9250 Ws over 1 s gives 9250 W, and 9250 Ws over 2 s gives
@@ -1066,8 +1058,7 @@ namespace ECMServer
             {
                 if (IsConnected)
                 {
-                    bool realtime = false;
-                    realtime = IsRealtimeEnabled;
+                    bool realtime = IsRealtimeEnabled;
                     // Real time is disabled first, with at most 31 attempts 250 ms apart (about
                     // 7.75 s). If it never goes off, the reset is abandoned.
                     if (realtime)
@@ -1410,9 +1401,6 @@ namespace ECMServer
                 SendDebug("Sending SPK", DebugLevel.Verbose);
                 Thread.Sleep(20);
                 m_serial_port.Write("SPK");
-
-                // This array is not read anywhere below.
-                char[] resp = { 'S', '\0', 'P', '\0', 'K', '\0' };
 
                 if (!GetAck(true))
                 {

@@ -898,7 +898,6 @@ namespace ECMServer
             // Otherwise m_currentdata is left as it was.
             if (device_id != "" & this.ConnectionMethod != 0)
                m_currentdata = m_ecm_net.GetData(device_id);
-            TimeSpan t = DateTime.Now.Subtract(this.CurrentECMData.LogDate);
         }
 
         private void UpdateRealtimeStatus()
@@ -1845,7 +1844,6 @@ namespace ECMServer
         #region Check if app is already running
         private bool Check_If_Application_Is_Running()
         {
-            bool result = false;
             bool running = false;
             try
             {
@@ -1856,23 +1854,15 @@ namespace ECMServer
                 // another copy is running. Any failure in the query is treated as not running.
                 if (currentProcesses.Length > 1)
                 {
-                    foreach (Process p in currentProcesses)
-                    {
-                        running = true;
-                    }
+                    running = true;
                 }
-                currentProcesses = null;
-                currentProcess = null;
             }
             catch
             {
                 running = false;
             }
 
-
-            result = running;
-            running = false;
-            return result;
+            return running;
         }
         #endregion
 
